@@ -152,7 +152,17 @@ namespace BatteryView.DrareBex
                 // for every byte that arrives.
                 _serialport.ReadBufferSize = 4194304;
                 _serialport.WriteBufferSize = 4194304;
-                _serialport.ReceivedBytesThreshold = 1;
+                // Mono implements neither the threshold nor the DataReceived event, so there a poll
+                // hands what arrives to the same handler while this port is still the current one.
+                if (Type.GetType("Mono.Runtime") == null)
+                {
+                    _serialport.ReceivedBytesThreshold = 1;
+                }
+                else
+                {
+                    SerialPort port = _serialport;
+                    new Thread(() => PollSerialPort(port)) { IsBackground = true }.Start();
+                }
 
                 _serialport.DataReceived += new SerialDataReceivedEventHandler(_serialport_DataReceived);
                 _serialport.StopBits = StopBits.One;
@@ -163,6 +173,26 @@ namespace BatteryView.DrareBex
                 throw;
             }
             base.Create(obj);
+        }
+
+        private void PollSerialPort(SerialPort port)
+        {
+            while (port == _serialport)
+            {
+                try
+                {
+                    if (port.IsOpen && port.BytesToRead > 0)
+                    {
+                        _serialport_DataReceived(port, null);
+                        continue;
+                    }
+                }
+                catch
+                {
+                    // A port closed under the poll skips this round.
+                }
+                Thread.Sleep(10);
+            }
         }
 
         /// <summary>

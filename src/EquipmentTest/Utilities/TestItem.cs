@@ -17,19 +17,17 @@ namespace EquipmentTest.Utilities
         {
             char[] separator = new char[] { '#' };
             string[] names = testItemName.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-            // Max enum value, not count; with values starting at 0 this allows one fewer name than
-            // there are languages.
-            int languages = Enum.GetValues(typeof(Language)).Cast<int>().Max();
+            // One name and one description are needed for each language.
+            int languages = Enum.GetValues(typeof(Language)).Length;
             if (names.Count() < languages)
             {
                 throw new Exception("possible label text count is less than multi-language count");
             }
             _possibleTestItemNames = names;
             string[] descriptions = description.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-            // The description count is not checked here; the check repeats the name count.
-            if (names.Count() < languages)
+            if (descriptions.Count() < languages)
             {
-                throw new Exception("possible label text count is less than multi-language count");
+                throw new Exception("possible description text count is less than multi-language count");
             }
             _possibleDescriptions = descriptions;
         }

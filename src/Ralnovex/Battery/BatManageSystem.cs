@@ -1,6 +1,5 @@
 using System;
 using EquipmentTest.Utilities;
-using SocketPortTool;
 using BatteryView.Utilities;
 
 namespace Ralnovex.Battery

@@ -7,12 +7,10 @@ using System.Threading;
 using System.Xml;
 
 using XmlUtilities;
-using BatteryView.Dialogs.Forms;
 using BatteryView.Utilities;
 using BatteryView.DrareBex;
 using BatteryView.Dialogs.WriteBarDlg;
 using BatteryView.ChildWindow;
-using XmlDocumentUtilities;
 using System.Xml.Linq;
 using BatteryView;
 using System.IO;
