@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
-# Builds BatteryView, the stand-ins and the tests, then runs the tests under mono (and Xvfb when
+# Builds BatteryView, the stand-ins, the example and the tests, then runs the tests under mono (and Xvfb when
 # there is no display). Exits non-zero on any failure.
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build -v q -nologo tests/Tests.csproj
+dotnet build -v q -nologo examples/LibraryExample/LibraryExample.csproj
 mkdir -p stubs/pty/bin
 gcc -shared -fPIC -O2 -o stubs/pty/bin/ioctl_shim.so stubs/pty/ioctl_shim.c -ldl
 
