@@ -18,7 +18,7 @@ namespace Tests
             table.Columns.Add("Volt");
             table.Rows.Add("1", "3.301");
             table.Rows.Add("2", "3.298");
-            string path = Path.GetTempFileName() + ".xlsx";
+            string path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".xlsx");
 
             new DataStorage().SaveDataTabletoExcel("Scan", table, path, null);
 

@@ -44,6 +44,7 @@ namespace Tests
         {
             _socat.Kill();
             _socat.WaitForExit();
+            File.Delete(Port);
             File.Delete(ImagePath);
         }
     }
