@@ -34,7 +34,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             Workbook workbook = new Workbook();
             workbook.Worksheets.Add(null, null, null, null);
-            ((Worksheet)workbook.Worksheets.Items[0]).Name = "Sheet1";
             return workbook;
         }
     }
@@ -105,7 +104,7 @@ namespace Microsoft.Office.Interop.Excel
         public Range get_Range(object cell1, object cell2)
         {
             Range first = ToRange(cell1);
-            Range last = cell2 == null ? first : ToRange(cell2);
+            Range last = ToRange(cell2);
             return new Range(this, first.Row, first.Column, last.Row, last.Column);
         }
 
