@@ -60,6 +60,10 @@ namespace Tests
             Assert.False(ConnectInfo.NeedCmdQuit);
             Assert.Equal(new[] { "ver|ralnovex>|4", "|#|1" }, ConnectInfo.ConnectCmd.Select(c => c.Cmd + "|" + c.EndFlag + "|" + c.Timeout));
             Assert.ThrowsAny<Exception>(() => ConnectInfo.GetShiftInfo(new Dictionary<string, string> { { "ConnectCmd", "" } }));
+
+            ConnectInfo.GetShiftInfo(new Dictionary<string, string> {
+                { "NeedShift", "true" }, { "ShiftBaud", "9600" }, { "ShiftSeq", "0x1A, 0x2B" }, { "TryTime", "2" }, { "ConnectCmd", "" } });
+            Assert.Equal(new byte[] { 0x1A, 0x2B }, ConnectInfo.ShiftSeq);
         }
 
         [Fact]

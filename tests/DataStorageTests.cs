@@ -43,9 +43,17 @@ namespace Tests
             storage.WaitSaveTextDataComplete();
             storage.SaveTextData("second", path, null);
             storage.WaitSaveTextDataComplete();
+            // Saves started one right after another neither collide nor change places.
+            string[] more = Enumerable.Range(1, 8).Select(i => "line " + i).ToArray();
+            foreach (string line in more)
+            {
+                storage.SaveTextData(line, path, null);
+            }
+            storage.WaitSaveTextDataComplete();
 
             Assert.Equal(new byte[] { 0xFF, 0xFE, (byte)'f', 0 }, File.ReadAllBytes(path).Take(4));
-            Assert.Equal(new[] { "first", "second", "" }, File.ReadAllText(path, Encoding.Unicode).Replace("\uFEFF", "").Replace("\r\n", "\n").Split('\n'));
+            Assert.Equal(new[] { "first", "second" }.Concat(more).Concat(new[] { "" }),
+                File.ReadAllText(path, Encoding.Unicode).Replace("\uFEFF", "").Replace("\r\n", "\n").Split('\n'));
             File.Delete(path);
         }
     }

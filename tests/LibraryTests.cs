@@ -97,6 +97,10 @@ namespace Tests
                 SubTestItem.PareItemName = "电池电压采样测试";
                 Assert.True(SubTestItem.GetResult(PassType.Calc, "Diff: 10", null, ref item));
                 Assert.False(SubTestItem.GetResult(PassType.Calc, "Diff: 11", null, ref item));
+                Assert.False(SubTestItem.GetResult(PassType.Calc, "timeout", null, ref item));
+                SubTestItem.PareItemName = "判断出货容量测试";
+                Assert.True(SubTestItem.GetResult(PassType.Calc, "1 a b c d e f g h 70% j \r\n", null, ref item));
+                Assert.False(SubTestItem.GetResult(PassType.Calc, "", null, ref item));
                 SubTestItem.PareItemName = "比较条形码测试";
                 Assert.True(SubTestItem.GetResult(PassType.Calc, "Barcode   : SN01", "SN01", ref item));
                 Assert.False(SubTestItem.GetResult(PassType.Calc, "Barcode   : SN01", "SN02", ref item));
@@ -117,6 +121,7 @@ namespace Tests
 
             Assert.True(result(PassType.Pass, "tvolt Diff: 15"));
             Assert.False(result(PassType.Pass, "tvolt Diff: 16"));
+            Assert.False(result(PassType.Pass, "tvolt Diff = 3"));
             Assert.True(result(PassType.Pass, "Test result:pass"));
             Assert.True(result(PassType.Complete, "Command completed successfully"));
             Assert.True(result(PassType.TimeoutFail, "Command completed successfully"));
@@ -151,14 +156,16 @@ namespace Tests
             ItemNode item = new ItemNode("VoltTest") { NodeDescription = "checks the volt" };
             device.Nodes.Add(item);
             item.Nodes.Add("Sub PassType=0;Time=100;Command=tvolt");
+            tree.Nodes.Add("OtherPack").Nodes.Add(new ItemNode("BarTest") { NodeDescription = "bar" });
             string path = Path.GetTempFileName();
 
             new DataSerializer().SerializeTreeViewInXmlFile(tree, path);
             TreeView loaded = new TreeView();
             new DataSerializer().LoadXmlFileInTreeView(loaded, path);
 
-            TreeNode loadedDevice = Assert.Single(loaded.Nodes.Cast<TreeNode>());
-            Assert.Equal("DemoPack", loadedDevice.Text);
+            Assert.Equal(new[] { "DemoPack", "OtherPack" }, loaded.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal("BarTest", Assert.Single(loaded.Nodes[1].Nodes.Cast<TreeNode>()).Text);
+            TreeNode loadedDevice = loaded.Nodes[0];
             ItemNode loadedItem = Assert.IsType<ItemNode>(Assert.Single(loadedDevice.Nodes.Cast<TreeNode>()));
             Assert.Equal("VoltTest", loadedItem.Text);
             Assert.Equal("checks the volt", loadedItem.NodeDescription);
@@ -173,7 +180,7 @@ namespace Tests
             table.Columns.Add("产品名称");
             table.Columns.Add("软件版本");
             table.Rows.Add("PackA", "V1.0");
-            table.Rows.Add("PackB", "V2.0");
+            table.Rows.Add("电池B", "V2.0");
             table.Rows.Add("PackA", "V1.1");
             string path = Path.GetTempFileName();
             DataSerializer serializer = new DataSerializer();
@@ -184,8 +191,8 @@ namespace Tests
             Dictionary<string, string> dict = new Dictionary<string, string> { { "stale", "x" } };
             serializer.DeserializeDictionary(dict, path);
 
-            Assert.Equal(new[] { "PackA V1.0", "PackB V2.0", "PackA V1.1" }, loaded.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
-            Assert.Equal(new Dictionary<string, string> { { "PackA", "V1.0" }, { "PackB", "V2.0" } }, dict);
+            Assert.Equal(new[] { "PackA V1.0", "电池B V2.0", "PackA V1.1" }, loaded.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
+            Assert.Equal(new Dictionary<string, string> { { "PackA", "V1.0" }, { "电池B", "V2.0" } }, dict);
             File.Delete(path);
         }
     }
@@ -198,7 +205,7 @@ namespace Tests
             foreach (string name in names)
             {
                 PwrCellInfo.ListConfigedPwrDataFieldInfo.Add(new DataFieldInfo(new Dictionary<string, string> {
-                    { "Key", name }, { "Name", name }, { "ColName", name }, { "PartRgx", "true" }, { "RegexStr", "(?<" + name + ">[-\\d]+)" } }));
+                    { "Key", name }, { "Name", name }, { "ColName", name }, { "PartRgx", "true" }, { "WillSave", "true" }, { "RegexStr", "(?<" + name + ">[-\\d]+)" } }));
             }
         }
 
@@ -214,6 +221,24 @@ namespace Tests
             Assert.Equal(new[] { "Power", "Volt", "Curr" }, PwrCellInfo.ListConfigedPwrDataFieldInfo.Select(f => f.Key));
             Assert.All(PwrCellInfo.ListConfigedPwrDataFieldInfo, f => Assert.True(f.IsMatched));
             Assert.Equal(@"(?<Power>[-\d]+)\s+(?<Volt>[-\d]+)\s+(?<Curr>[-\d]+)", PwrCellInfo.PwrsRgxString);
+        }
+
+        [Fact]
+        public void ConfigPwrsDataRegKeepsAppendicesAndOnlyTheColumnsOfTheLastDevice()
+        {
+            ConfigurePwrFields("Volt", "Curr", "Power");
+            PwrCellInfo.ListConfigedPwrDataFieldInfo.Insert(1, new DataFieldInfo(new Dictionary<string, string> {
+                { "Key", "Unit" }, { "ColName", "Unit" }, { "PartRgx", "true" }, { "Appendix", "true" }, { "WillSave", "true" }, { "RegexStr", "(?<Unit>[a-zA-Z]+)" } }));
+            PwrCellInfo.InitialiseDict();
+
+            PwrCellInfo.ConfigPwrsDataReg("Power Volt Curr\r\n1 49000 mV -100");
+            Assert.Equal(new[] { "Power", "Volt", "Unit", "Curr" }, PwrCellInfo.ListRegedPwrsDataFieldInfo.Select(f => f.Key));
+            PwrCellInfo.ConfigPwrsDataReg("Power Volt \r\n1 49000 mV");
+            PwrCellInfo.ListRegedPwrsDataFieldInfo.ForEach(f => f.Value = f.Key + " value");
+
+            Assert.Equal(@"(?<Power>[-\d]+)\s+(?<Volt>[-\d]+)\s+(?<Unit>[a-zA-Z]+)", PwrCellInfo.PwrsRgxString);
+            Assert.Equal(new object[] { "Power", "Volt", "Unit" }, PwrCellInfo.GetPwrDataHeaderTitles());
+            Assert.Equal(new object[] { "Volt value", "Unit value", null }, new[] { "Volt", "Unit", "Curr" }.Select(PwrCellInfo.Get_PwrFieldVal));
         }
 
         [Fact]

@@ -94,8 +94,16 @@ namespace Tests
             {
                 UpdateInfo.ImmediateUpdate = true;
                 session.Connect(line.Port);
-                UpdateInfo.UpdateBinPath = bin;
                 UpdateInfo.BarCodeBeforeUpdate = "SN0002";
+
+                // A missing file fails before anything is sent.
+                UpdateInfo.UpdateBinPath = bin + ".missing";
+                Assert.False(session.Run(MsgFlag.ReUpdateVersion, 2));
+                Assert.Equal(Step.Fail, Assert.Single(session.Steps));
+                Assert.Contains(".missing", UpdateInfo.UpdateErrorInfo);
+                session.Steps.Clear();
+
+                UpdateInfo.UpdateBinPath = bin;
 
                 Assert.True(session.Run(MsgFlag.ReUpdateVersion, 60), session.Output);
 

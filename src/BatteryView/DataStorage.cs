@@ -114,18 +114,22 @@ namespace BatteryView
                 xlWkBook.SaveAs(strExcelFilePath, Nothing, Nothing, Nothing, Nothing, Nothing, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Nothing, Nothing, Nothing, Nothing, Nothing);
                 xlWkBook.Save();
                 xlWkBook.Close(true, strExcelFilePath, Nothing);
-                objXLApp.Quit();
-                // The COM references are released and a collection is forced so that the Excel
-                // process can exit. Worksheet and range references are not released here.
-                Marshal.ReleaseComObject(xlWkBook);
-                Marshal.ReleaseComObject(objXLApp);
-                GC.Collect();
             }
             catch (Exception ex)
             {
-                // Any failure is shown in a message box from this background thread. Excel is not
-                // told to quit on this path, so its process can stay open.
+                // Any failure is shown in a message box from this background thread.
                 MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                // Excel is told to quit on every path, the COM references are released, and a
+                // collection with its finalizers awaited frees the worksheet and range references
+                // too, so that the Excel process can exit.
+                objXLApp.Quit();
+                Marshal.ReleaseComObject(xlWkBook);
+                Marshal.ReleaseComObject(objXLApp);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             }
         }
 
@@ -185,14 +189,18 @@ namespace BatteryView
                 xlWkBook.SaveAs(strExcelFilePath, Nothing, Nothing, Nothing, Nothing, Nothing, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Nothing, Nothing, Nothing, Nothing, Nothing);
                 xlWkBook.Save();
                 xlWkBook.Close(true, strExcelFilePath, Nothing);
-                objXLApp.Quit();
-                Marshal.ReleaseComObject(xlWkBook);
-                Marshal.ReleaseComObject(objXLApp);
-                GC.Collect();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                objXLApp.Quit();
+                Marshal.ReleaseComObject(xlWkBook);
+                Marshal.ReleaseComObject(objXLApp);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             }
         }
 
@@ -257,8 +265,9 @@ namespace BatteryView
 
         public void SaveTextData(string text, string strTxtFilePath, AsyncCallback SaveFinishHandler)
         {
-            // Only the latest text save is tracked. An earlier pending save is replaced and can no
-            // longer be waited on.
+            // A save starts only once the one before it has finished, so two saves never open the
+            // file at once and the lines keep their order. Only the latest save is tracked.
+            if (_iar_text_save != null) _iar_text_save.AsyncWaitHandle.WaitOne();
             _iar_text_save = SaveTextFileHandle.BeginInvoke(text, strTxtFilePath, SaveFinishHandler, null);
         }
 

@@ -111,9 +111,9 @@ namespace BatteryView.Utilities
                     _shiftBaud = int.Parse(val);
                 if (XmlUtilities.XmlUtilities.CheckAttriVal(info, "ShiftSeq", out val, false))
                 {
-                    // Entries may be split by commas or spaces, so "0x1A, 0x2B" gives an empty
-                    // entry between the comma and the space, and Convert.ToByte throws on it.
-                    var split = val.Split(new[] {',', ' '});
+                    // Entries may be split by commas, spaces or both, so "0x1A, 0x2B" gives two
+                    // entries; the empty ones between separators are dropped.
+                    var split = val.Split(new[] {',', ' '}, StringSplitOptions.RemoveEmptyEntries);
                     if (split != null)
                     {
                         var num = split.Length;

@@ -400,9 +400,10 @@ namespace BatteryView.Utilities
             string[] separatorOfField = {" "};
             var lines = buffer.Split(separatorOfLine, StringSplitOptions.RemoveEmptyEntries);
 
-            // The matched list is rebuilt on every call, so a previous device's column order does
-            // not carry over.
+            // The matched list and flags are rebuilt on every call, so a previous device's columns
+            // and their order do not carry over.
             _listRegedPwrsFieldInfo.Clear();
+            _listConfigedPwrDataFieldInfo.ForEach(field => field.IsMatched = false);
 
             //find the title line of power block
             bool foundPowerBlockTitleLine = false;
@@ -471,19 +472,20 @@ namespace BatteryView.Utilities
                                 _listRegedPwrsFieldInfo.Add(datafield.Copy());
                                 indexListInConfigedReg.Add(index);
 
-                                // datafield does not change inside this loop, so an Appendix
-                                // field's copy is never added, because its key was just added.
-                                for (int k = index; k < columnConfigedCount; k++)
+                                // The Appendix fields right after this one in the configuration
+                                // belong to its column: the first of them not matched yet follows
+                                // it in the matched list and in the order list.
+                                for (int k = index + 1; k < columnConfigedCount && configedDataFieldInfoCopy[k].Appendix; k++)
                                 {
-                                    if (datafield.Appendix)
+                                    DataFieldInfo appendix = configedDataFieldInfoCopy[k];
+                                    if (-1 ==
+                                        _listRegedPwrsFieldInfo.FindIndex(
+                                            dtFieldInfo => dtFieldInfo.Key == appendix.Key))
                                     {
-                                        if (-1 ==
-                                            _listRegedPwrsFieldInfo.FindIndex(
-                                                dtFieldInfo => dtFieldInfo.Key == datafield.Key))
-                                        {
-                                            _listRegedPwrsFieldInfo.Add(datafield.Copy());
-                                            break;
-                                        }
+                                        appendix.IsMatched = true;
+                                        _listRegedPwrsFieldInfo.Add(appendix.Copy());
+                                        indexListInConfigedReg.Add(k);
+                                        break;
                                     }
                                 }
                                 break;
@@ -835,9 +837,9 @@ namespace BatteryView.Utilities
             {
                 if (_dictPwrDataKeyIndex.Keys.Contains(key))
                 {
-                    var index = _dictPwrDataKeyIndex[key];
-                    // The index comes from the configured list but is used on the matched list,
-                    // whose order and length can differ.
+                    // The index is looked up in the matched list, whose order and length can differ
+                    // from the configured list's.
+                    var index = _listRegedPwrsFieldInfo.FindIndex(field => Equals(field.Key, key));
                     if (index != -1 && index < _listRegedPwrsFieldInfo.Count)
                     {
                         return _listRegedPwrsFieldInfo[index].Value;

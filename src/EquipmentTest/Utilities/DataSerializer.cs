@@ -35,12 +35,18 @@ namespace EquipmentTest.Utilities
             // An empty tree writes no file at all, so an older file at that path is left as it
             // was.
             if (treeView.Nodes.Count == 0) return;
-            // UTF-16 output; the loaders rely on the XML declaration to detect it.
+            // UTF-16 output; the loaders rely on the XML declaration to detect it. Each device is
+            // a top-level element, so the file is written as a fragment that may hold several.
             XmlTextWriter textWriter = new XmlTextWriter(filename, Encoding.Unicode);
-            textWriter.WriteStartDocument();
-            SaveNodes(treeView.Nodes, textWriter);
-            textWriter.WriteEndDocument();
-            textWriter.Close();
+            try
+            {
+                textWriter.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"utf-16\"");
+                SaveNodes(treeView.Nodes, textWriter);
+            }
+            finally
+            {
+                textWriter.Close();
+            }
         }
         private void SaveNodes(TreeNodeCollection nodesCollection, XmlTextWriter textWriter)
         {
@@ -102,7 +108,8 @@ namespace EquipmentTest.Utilities
         }//SaveNodes()
         public void LoadXmlFileInTreeView(TreeView treeView, string filename)
         {
-            XmlTextReader textReader = new XmlTextReader(filename);
+            // Read as a fragment, so every top-level device element is loaded.
+            XmlTextReader textReader = new XmlTextReader(new FileStream(filename, FileMode.Open, FileAccess.Read), XmlNodeType.Element, null);
             // No resolver, so external DTDs and entities in the file are never fetched.
             textReader.XmlResolver = null;
             LoadNodes(treeView, textReader);
@@ -173,6 +180,7 @@ namespace EquipmentTest.Utilities
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -250,25 +258,30 @@ namespace EquipmentTest.Utilities
         }
         public void SerializeDataGridView(DataTable dataTable, string fileName)
         {
-            // ASCII encoding: characters outside ASCII in product names or versions are written as
-            // '?'.
-            XmlTextWriter textWriter = new XmlTextWriter(fileName, Encoding.ASCII);
-            textWriter.WriteStartDocument();
-            textWriter.WriteStartElement("Ralnovex");
-            textWriter.WriteString("\r\n");
-            for (int i = 0; i < dataTable.Rows.Count; i++)
+            // UTF-8 keeps product names and versions in any language.
+            XmlTextWriter textWriter = new XmlTextWriter(fileName, Encoding.UTF8);
+            try
             {
+                textWriter.WriteStartDocument();
+                textWriter.WriteStartElement("Ralnovex");
                 textWriter.WriteString("\r\n");
-                // The comment is only a visual divider and the readers skip it.
-                textWriter.WriteComment("==========" + (string)dataTable.Rows[i][0] + "=========");
+                for (int i = 0; i < dataTable.Rows.Count; i++)
+                {
+                    textWriter.WriteString("\r\n");
+                    // The comment is only a visual divider and the readers skip it.
+                    textWriter.WriteComment("==========" + (string)dataTable.Rows[i][0] + "=========");
+                    textWriter.WriteString("\r\n");
+                    textWriter.WriteElementString("product", (string)dataTable.Rows[i][0]);
+                    textWriter.WriteString("\r\n");
+                    textWriter.WriteElementString("version", (string)dataTable.Rows[i][1]);
+                }
                 textWriter.WriteString("\r\n");
-                textWriter.WriteElementString("product", (string)dataTable.Rows[i][0]);
-                textWriter.WriteString("\r\n");
-                textWriter.WriteElementString("version", (string)dataTable.Rows[i][1]);
+                textWriter.WriteEndElement();
             }
-            textWriter.WriteString("\r\n");
-            textWriter.WriteEndElement();
-            textWriter.Close();
+            finally
+            {
+                textWriter.Close();
+            }
 
         }
 

@@ -92,8 +92,9 @@ namespace EquipmentTest.Utilities
                     {
                         int index = buffer.IndexOf("Diff:");
 
-                        // Throws when "Diff" is present but "Diff:" is not, because IndexOf then
-                        // gives -1.
+                        // "Diff" without "Diff:" fails the step.
+                        if (index < 0)
+                            return false;
                         string strsub = buffer.Substring(index).Trim();
 
                         Regex reg = new Regex(@"[0-9]+");
@@ -168,9 +169,10 @@ namespace EquipmentTest.Utilities
         #region      用于计算单体
         private static bool Cellvolt(string buffer)
         {
-            // A buffer without "Diff:" throws, and one with no digits after it makes
-            // Convert.ToInt32(null) return 0, which passes.
+            // A buffer without "Diff:", such as a timeout reply, fails the step.
             int start = buffer.IndexOf("Diff:");
+            if (start < 0)
+                return false;
             string strSub = buffer.Substring(start).Trim();
 
             Regex reg = new Regex(@"[0-9]+");
@@ -200,9 +202,8 @@ namespace EquipmentTest.Utilities
                 if (match.Success)
                 {
                     DateTime dt = DateTime.Parse(match.Value);
-                    // Only lag is limited; a device clock ahead of now gives a negative span and
-                    // always passes.
-                    if (DateTime.Now.Subtract(dt).TotalMilliseconds >= diff)
+                    // The device clock may be behind or ahead of now by less than diff.
+                    if (Math.Abs(DateTime.Now.Subtract(dt).TotalMilliseconds) >= diff)
                     {
                         return false;
                     }
@@ -351,6 +352,11 @@ namespace EquipmentTest.Utilities
             Regex reg2 = new Regex(@"[0-9]{1,3}(?=%)");
             Regex reg3 = new Regex(@"(?<=([0-9]{1,2}\s+))[0-9]{4}");
             MatchCollection mc = reg.Matches(buffer);
+            // A buffer with no matching rows, such as an empty reply, fails.
+            if (mc.Count == 0)
+            {
+                return false;
+            }
             for (int i = 0; i < mc.Count; i++)
             {
                 Match m2 = reg2.Match(mc[i].Value);
@@ -374,7 +380,6 @@ namespace EquipmentTest.Utilities
                     return false;
                 }
             }
-            // A buffer with no matching rows passes.
             return true;
 
 

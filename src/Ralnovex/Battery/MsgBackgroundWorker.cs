@@ -76,7 +76,10 @@ namespace Ralnovex.Battery
 
         public void ClearMessageList()
         {
-            _msgList.Clear();
+            lock (msglockobj)
+            {
+                _msgList.Clear();
+            }
         }
 
         /// <summary>
@@ -84,8 +87,7 @@ namespace Ralnovex.Battery
         /// </summary>
         public bool SendMessage(RalnovexMessage msg, bool burgency)
         {
-            var objLock = new object();
-            lock (objLock)
+            lock (msglockobj)
             {
                 if (_msgList.Count < _maxCount)
                 {
@@ -142,10 +144,17 @@ namespace Ralnovex.Battery
                 
                 if (_msgList.Count > 0)
                 {
-                    RalnovexMessage msg = _msgList.First();
+                    RalnovexMessage msg;
+                    lock (msglockobj)
+                    {
+                        msg = _msgList.First();
+                    }
                     if (msg == null)
                     {
-                        _msgList.Remove(msg);
+                        lock (msglockobj)
+                        {
+                            _msgList.Remove(msg);
+                        }
                         return;
                     }
                     lock (msglockobj)
@@ -189,7 +198,10 @@ namespace Ralnovex.Battery
                             _debugout("再次" + msg.strMsgDsc);
                             break;
                     }
-                    _msgList.Remove(msg);
+                    lock (msglockobj)
+                    {
+                        _msgList.Remove(msg);
+                    }
                 }
 
             }
@@ -425,7 +437,7 @@ namespace Ralnovex.Battery
             }
             else
             {
-                _msgList.Clear();
+                ClearMessageList();
                 try
                 {
                     if (ConnectInfo.NeedCmdQuit)
@@ -773,7 +785,12 @@ namespace Ralnovex.Battery
             string filename = UpdateInfo.UpdateBinPath;
 
             this.xd = new XModemData();
-            this.xd.Fill(filename,null,null,ref errinfo);
+            if (!this.xd.Fill(filename,null,null,ref errinfo))
+            {
+                UpdateInfo.UpdateErrorInfo = errinfo;
+                msg.DoProcessOvertime(UpdateInfo.UpdateStep.Fail, msg);
+                return;
+            }
             int n = this.xd.Xmodem.Count();
             UpdateInfo.pktNum = n;
 
@@ -860,6 +877,7 @@ namespace Ralnovex.Battery
                         else
                         {
                             msg.DoProcessOvertime(UpdateInfo.UpdateStep.Fail, msg);
+                            return;
                         }
                         msg.DoProcessOvertime(UpdateInfo.UpdateStep.Complete, msg);
                         msg.DoReportProgress(msg, 100);
@@ -1082,10 +1100,17 @@ namespace Ralnovex.Battery
                     string orderWriteBarCode = string.Empty;
                     if (string.IsNullOrEmpty(UpdateInfo.BarCodeBeforeUpdate))
                     {
-                        WriteBarDlg dlg = new WriteBarDlg();
-                        if (DialogResult.OK == dlg.ShowDialog())
+                        // The dialog is shown on the window's thread when there is a window.
+                        Form window = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+                        Func<string> askSerialNumber = () =>
                         {
-                            orderWriteBarCode = UpdateInfo.WriteBarCommand + " " + dlg.SerailNumber;
+                            WriteBarDlg dlg = new WriteBarDlg();
+                            return DialogResult.OK == dlg.ShowDialog(window) ? dlg.SerailNumber : null;
+                        };
+                        string serialNumber = window == null ? askSerialNumber() : (string)window.Invoke(askSerialNumber);
+                        if (serialNumber != null)
+                        {
+                            orderWriteBarCode = UpdateInfo.WriteBarCommand + " " + serialNumber;
                         }
                     }
                     else
