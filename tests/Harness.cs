@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using BatteryView.ChildWindow;
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 using BatteryView.Utilities;
 using Ralnovex.Battery;
 using Xunit;
@@ -67,7 +67,7 @@ namespace Tests
         {
             Update_Window.Startpath = startpath;
             Worker = new MsgBackgroundWorker(text => Append(text + "\r\n"));
-            Worker.SetCyneZoStringOutHandle(Append, text => Append(text + "\r\n"));
+            Worker.SetSerialCommunicationStringOutHandle(Append, text => Append(text + "\r\n"));
             Worker.RaisebkgWorkerTimeoutEvent += (s, e) => { lock (Errors) Errors.Add(e); };
             Worker.RunBackgroundWorkerAsync();
         }

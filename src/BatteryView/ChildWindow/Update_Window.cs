@@ -3,7 +3,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Text;
 using System.Windows.Forms;
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 using BatteryView.Dialogs.WriteBarDlg;
 using BatteryView.Utilities;
 using EquipmentTest.Utilities;
@@ -87,7 +87,7 @@ namespace BatteryView.ChildWindow
         {
             base.OnLoad(e);
             _worker = new MsgBackgroundWorker(AppendLine);
-            _worker.SetCyneZoStringOutHandle(AppendText, AppendLine);
+            _worker.SetSerialCommunicationStringOutHandle(AppendText, AppendLine);
             _worker.RaisebkgWorkerTimeoutEvent += OnWorkerTimeout;
             _worker.RunBackgroundWorkerAsync();
             SendMessage(MsgFlag.PreInitialize, "pre-initialize");
@@ -253,7 +253,7 @@ namespace BatteryView.ChildWindow
 
         private void OnWorkerTimeout(object sender, CmdTimeoutEventArgs e)
         {
-            BatteryView.ZalvoLor.ZalvoLor error = e.EventArgs as BatteryView.ZalvoLor.ZalvoLor;
+            BatteryView.Exceptions.RalnovexException error = e.EventArgs as BatteryView.Exceptions.RalnovexException;
             if (error != null)
             {
                 SetStatus("Error: " + (error.Description ?? error.OriginalException.Message));

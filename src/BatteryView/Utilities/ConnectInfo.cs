@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 
 namespace BatteryView.Utilities
 {
@@ -193,7 +193,7 @@ namespace BatteryView.Utilities
             {
                 // The value is compiled as a regex, so a malformed pattern throws here, after all
                 // the other settings have been stored.
-                CyneZo.AddSyncFlags(CyneZo.ResponsePattern.Regular, new[] {new System.Text.RegularExpressions.Regex(val)});
+                SerialCommunication.AddSyncFlags(SerialCommunication.ResponsePattern.Regular, new[] {new System.Text.RegularExpressions.Regex(val)});
             }
         }
     }

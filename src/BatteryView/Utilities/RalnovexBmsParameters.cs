@@ -1,5 +1,5 @@
 using BatteryView;
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 using Ralnovex.Battery;
 
 namespace BatteryView.Utilities

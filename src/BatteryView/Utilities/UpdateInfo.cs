@@ -333,7 +333,7 @@ namespace BatteryView.Utilities
 
                 // The new start patterns are passed on so that received data can be matched
                 // against them.
-                BatteryView.DrareBex.CyneZo.AddSyncFlags(BatteryView.DrareBex.CyneZo.ResponsePattern.UpdateStart, RgxUpdataStart);
+                BatteryView.Communication.SerialCommunication.AddSyncFlags(BatteryView.Communication.SerialCommunication.ResponsePattern.UpdateStart, RgxUpdataStart);
             }
 
             if (XmlUtilities.XmlUtilities.CheckAttriVal(retDict, "CancelFlag", out strVal, true))

@@ -24,7 +24,7 @@ namespace Ralnovex.Battery
 
 }
 
-namespace BatteryView.DrareBex
+namespace BatteryView.Communication
 {
     /// <summary>
     /// Numeric values are fixed explicitly, so they stay stable if members are reordered.

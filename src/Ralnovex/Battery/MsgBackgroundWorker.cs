@@ -8,7 +8,7 @@ using System.Xml;
 
 using XmlUtilities;
 using BatteryView.Utilities;
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 using BatteryView.Dialogs.WriteBarDlg;
 using BatteryView.ChildWindow;
 using System.Xml.Linq;
@@ -19,7 +19,7 @@ namespace Ralnovex.Battery
 {
     public class MsgBackgroundWorker : BackgroundWorker
     {
-        private BatteryView.DrareBex.CyneZo m_ralnovexCommand;  
+        private BatteryView.Communication.SerialCommunication m_ralnovexCommand;  
         private BatteryView.DataStorage _ds = new BatteryView.DataStorage();
         private object msglockobj = new object();
         private const int _maxCount = 8;
@@ -50,7 +50,7 @@ namespace Ralnovex.Battery
             RunWorkerCompleted += new RunWorkerCompletedEventHandler(MsgBackgroundWorker_RunWorkerCompleted);
             _debugout = debug;
 
-            m_ralnovexCommand = new BatteryView.DrareBex.CyneZo();
+            m_ralnovexCommand = new BatteryView.Communication.SerialCommunication();
         }
 
         void MsgBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -68,7 +68,7 @@ namespace Ralnovex.Battery
             OnRaisebkgWorkerTimeoutEvent(this,e);
         }
         
-        public void SetCyneZoStringOutHandle(DrareBexBase.StringOutputHandle stringoutput, DrareBexBase.StringOutputHandle debugout)
+        public void SetSerialCommunicationStringOutHandle(CommunicationBase.StringOutputHandle stringoutput, CommunicationBase.StringOutputHandle debugout)
         {
             m_ralnovexCommand.Stringoutputcallback = stringoutput;
             m_ralnovexCommand.Debugoutputcallback = debugout;
@@ -506,7 +506,7 @@ namespace Ralnovex.Battery
             }
                 try
                 {
-                    m_ralnovexCommand.Send(ConnectInfo.InfoCommand, CyneZo.ResponsePattern.Regular, new CyneZo.CmdFinishHandle(batManageSystem.CurrScaningBmu.RegoutDeviceInfo), 5,1,1);
+                    m_ralnovexCommand.Send(ConnectInfo.InfoCommand, SerialCommunication.ResponsePattern.Regular, new SerialCommunication.CmdFinishHandle(batManageSystem.CurrScaningBmu.RegoutDeviceInfo), 5,1,1);
 
                     int idx = PwrCellInfo.ListDevInfoDataFieldInfo.FindIndex((df) => (df.Key == "Barcode"));
                     if (idx != -1)
@@ -529,7 +529,7 @@ namespace Ralnovex.Battery
                     }
 
                     Regex rgxCoul = new Regex(@"(?<=(Total Coul(\s+)?:(\s+)?))[-0-9]+");
-                    m_ralnovexCommand.Send("totalcoul", CyneZo.ResponsePattern.Regular, 5, 1);
+                    m_ralnovexCommand.Send("totalcoul", SerialCommunication.ResponsePattern.Regular, 5, 1);
                     Match rgxMatchCoul = rgxCoul.Match(m_ralnovexCommand.Response);
                     if (rgxMatchCoul.Success)
                     {
@@ -618,10 +618,10 @@ namespace Ralnovex.Battery
                             return false;
                         }
                     }
-                    if (ex is BatteryView.ZalvoLor.RalnovexSerailPortException)
+                    if (ex is BatteryView.Exceptions.RalnovexSerailPortException)
                     {
 
-                        BatteryView.ZalvoLor.RalnovexSerailPortException pse = (BatteryView.ZalvoLor.RalnovexSerailPortException)ex;
+                        BatteryView.Exceptions.RalnovexSerailPortException pse = (BatteryView.Exceptions.RalnovexSerailPortException)ex;
                         if (pse.WillReconnect)
                         {
                             return false;
@@ -652,7 +652,7 @@ namespace Ralnovex.Battery
 
 
 
-            m_ralnovexCommand.Send("info", CyneZo.ResponsePattern.Regular, new CyneZo.CmdFinishHandle(batManageSystem.CurrScaningBmu.RegoutDeviceInfo),5,3,0);
+            m_ralnovexCommand.Send("info", SerialCommunication.ResponsePattern.Regular, new SerialCommunication.CmdFinishHandle(batManageSystem.CurrScaningBmu.RegoutDeviceInfo),5,3,0);
             DataFieldInfo myInfo = PwrCellInfo.ListDevInfoDataFieldInfo.Find( field => ( field.Key == "Barcode" ) );
             if (myInfo != null&&myInfo.Value!=null)
             {
@@ -981,7 +981,7 @@ namespace Ralnovex.Battery
             UpdateInfo.PackageTransFlag packagetransflag;
             try
             {
-                m_ralnovexCommand.Send(frame, CyneZo.ResponsePattern.UpdateProcess, timeout);
+                m_ralnovexCommand.Send(frame, SerialCommunication.ResponsePattern.UpdateProcess, timeout);
             }
             catch (Exception e)
             {
@@ -1062,7 +1062,7 @@ namespace Ralnovex.Battery
                 if (UpdateInfo.WillClrEEprom)
                 {
                     // 清除EEPRom映射关系
-                    m_ralnovexCommand.Send(UpdateInfo.ClearEEpromCommand, CyneZo.ResponsePattern.Regular, 5, 1);
+                    m_ralnovexCommand.Send(UpdateInfo.ClearEEpromCommand, SerialCommunication.ResponsePattern.Regular, 5, 1);
                     if (m_ralnovexCommand.Response.Contains(UpdateInfo.ClearEEpromCommandFlag))
                     {
                         msg.DoProcessOvertime(UpdateInfo.UpdateStep.EEPRClr, msg);
@@ -1119,7 +1119,7 @@ namespace Ralnovex.Battery
                     }
                     
 
-                    m_ralnovexCommand.Send(orderWriteBarCode, CyneZo.ResponsePattern.Regular, 5, 1);
+                    m_ralnovexCommand.Send(orderWriteBarCode, SerialCommunication.ResponsePattern.Regular, 5, 1);
                     if (m_ralnovexCommand.Response.Contains(UpdateInfo.WriteBarCommandFlag))
                     {
                         msg.DoProcessOvertime(UpdateInfo.UpdateStep.WriteBarCode, msg);

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using System.IO.Ports;
 
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 using BatteryView.Utilities;
 using Ralnovex.Battery;
 

@@ -1,12 +1,12 @@
 using System;
-using BatteryView.DrareBex;
+using BatteryView.Communication;
 
-namespace BatteryView.ZalvoLor
+namespace BatteryView.Exceptions
 {
     /// <summary>
     /// Original exception
     /// </summary>
-    public class ZalvoLor : System.Exception
+    public class RalnovexException : System.Exception
     {
         protected string _strDescription;
         protected DateTime _dateTime = DateTime.Now;
@@ -18,7 +18,7 @@ namespace BatteryView.ZalvoLor
         protected System.Exception _originalException
             = new System.Exception("this is the first place where exception raises");
         
-        public ZalvoLor(System.Exception e, string description)
+        public RalnovexException(System.Exception e, string description)
         {
             // This overwrites the field initializer, so the time is that of construction.
             this._dateTime = DateTime.Now;
@@ -51,7 +51,7 @@ namespace BatteryView.ZalvoLor
     /// <summary>
     /// UI exception
     /// </summary>
-    public class RalnovexFrontException : ZalvoLor
+    public class RalnovexFrontException : RalnovexException
     {
         public RalnovexFrontException(System.Exception e, string description)
             : base(e, description)
@@ -63,11 +63,11 @@ namespace BatteryView.ZalvoLor
     /// <summary>
     /// serial port , usb exception
     /// </summary>
-    public class RalnovexSerailPortException : ZalvoLor
+    public class RalnovexSerailPortException : RalnovexException
     {
         private string _strcmd = string.Empty;
         private SendResult _sendResult = SendResult.Send_Success;
-        private CyneZo.ResponsePattern _pattern = CyneZo.ResponsePattern.None;
+        private SerialCommunication.ResponsePattern _pattern = SerialCommunication.ResponsePattern.None;
         private string _response = string.Empty;
         private string _residual = string.Empty;
 
@@ -77,7 +77,7 @@ namespace BatteryView.ZalvoLor
         /// </summary>
         public RalnovexSerailPortException(
             System.Exception e, SendResult result, bool willReconnect,
-            CyneZo.ResponsePattern pattern, string strCmd, string response, string residual,
+            SerialCommunication.ResponsePattern pattern, string strCmd, string response, string residual,
             string description)
             : base(e, description)
         {
@@ -107,7 +107,7 @@ namespace BatteryView.ZalvoLor
         public string Residual
         { get { return _residual; } }
 
-        public CyneZo.ResponsePattern Pattern
+        public SerialCommunication.ResponsePattern Pattern
         { get { return _pattern; } }
     }
 

@@ -1,7 +1,7 @@
 using System;
-using BatteryView.ZalvoLor;
+using BatteryView.Exceptions;
 
-namespace BatteryView.DrareBex
+namespace BatteryView.Communication
 {
     /// <summary>
     /// Snapshot of a failed command for event subscribers. The timestamp is taken when the instance
@@ -32,8 +32,8 @@ namespace BatteryView.DrareBex
           
         }
         /// <summary>
-        /// Any exception that is not already a ZalvoLor is wrapped, so subscribers always see the
-        /// library type or null.
+        /// Any exception that is not already a RalnovexException is wrapped, so subscribers always
+        /// see the library type or null.
         /// </summary>
         public CmdTimeoutEventArgs(Exception e)
         {
@@ -42,20 +42,20 @@ namespace BatteryView.DrareBex
                 this.EventArgs = e;
             else
             {
-                if (e is BatteryView.ZalvoLor.ZalvoLor)
+                if (e is BatteryView.Exceptions.RalnovexException)
                 {
                     this.EventArgs = e;
                     
                 }
                 else
                 {
-                    this.EventArgs = new BatteryView.ZalvoLor.ZalvoLor(e, null);
+                    this.EventArgs = new BatteryView.Exceptions.RalnovexException(e, null);
                 }
             }
         }
     }
     
-    public class DrareBexBase
+    public class CommunicationBase
     {
         public delegate void StringOutputHandle(string text);
 
@@ -70,7 +70,7 @@ namespace BatteryView.DrareBex
 
         protected SendResult _sendResult;
 
-        public DrareBexBase()
+        public CommunicationBase()
         {
             _sendResult = SendResult.Send_Success;
         }

@@ -6,16 +6,16 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
-using BatteryView.ZalvoLor;
+using BatteryView.Exceptions;
 using BatteryView.Utilities;
-namespace BatteryView.DrareBex
+namespace BatteryView.Communication
 {
     /// <summary>
     /// Wraps one serial port for console commands and binary protocol frames. Each Send writes,
     /// then blocks on a shared event that the DataReceived handler sets once the received text
     /// meets the current wait condition.
     /// </summary>
-    public class CyneZo : DrareBexBase
+    public class SerialCommunication : CommunicationBase
     {
         string _buffer;
         string _strResponse;//收到字符串
@@ -94,7 +94,7 @@ namespace BatteryView.DrareBex
 
         #endregion
 
-        public CyneZo()
+        public SerialCommunication()
         {
             InitialPatternDict();
         }
