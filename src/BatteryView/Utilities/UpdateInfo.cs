@@ -289,21 +289,21 @@ namespace BatteryView.Utilities
                 // Both the ASCII comma and the full-width Chinese comma separate the bytes. Each
                 // byte is hex, with or without "0x". For example, "0x43,15" gives the bytes 0x43
                 // and 0x15.
-                char[] break_flag_ = { '，', ',' };
-                string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                UpdataStartSeq = new byte[str_array_.Length];
-                for (int loop_var_ = 0; loop_var_ < str_array_.Length; loop_var_++)
+                char[] separators = { '，', ',' };
+                string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
+                UpdataStartSeq = new byte[items.Length];
+                for (int i = 0; i < items.Length; i++)
                 {
-                    string str_idx_ = string.Empty;
-                    if (str_array_[loop_var_].StartsWith("0x"))
+                    string hexText = string.Empty;
+                    if (items[i].StartsWith("0x"))
                     {
-                        str_idx_ = str_array_[loop_var_].Remove(0, 2);
+                        hexText = items[i].Remove(0, 2);
                     }
                     else
                     {
-                        str_idx_ = str_array_[loop_var_];
+                        hexText = items[i];
                     }
-                    UpdataStartSeq[loop_var_] = Convert.ToByte(str_idx_, 0x10);
+                    UpdataStartSeq[i] = Convert.ToByte(hexText, 0x10);
                 }
             }
 
@@ -311,24 +311,24 @@ namespace BatteryView.Utilities
             {
                 // Entries are separated by "#". A hex entry becomes a pattern for that single
                 // character. Any other entry is used as a regex pattern as it is.
-                char[] break_flag_ = { '#' };
-                string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
+                char[] separators = { '#' };
+                string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
                 
-                int iLen_ = str_array_.Length;
-                RgxUpdataStart = new System.Text.RegularExpressions.Regex[iLen_];
+                int itemCount = items.Length;
+                RgxUpdataStart = new System.Text.RegularExpressions.Regex[itemCount];
 
                 System.Text.RegularExpressions.Regex RgxHexRec = new System.Text.RegularExpressions.Regex(@"0x[a-fA-F0-9]+");
-                for (int loop_var_ = 0; loop_var_ < iLen_; loop_var_++)
+                for (int i = 0; i < itemCount; i++)
                 {
-                    string str_item_ = str_array_[loop_var_];
-                    if (RgxHexRec.Match(str_item_).Success)
+                    string item = items[i];
+                    if (RgxHexRec.Match(item).Success)
                     {
-                        int iValue = Convert.ToInt32(str_item_, 0x10);
-                        RgxUpdataStart[loop_var_] = new System.Text.RegularExpressions.Regex(
+                        int iValue = Convert.ToInt32(item, 0x10);
+                        RgxUpdataStart[i] = new System.Text.RegularExpressions.Regex(
                             Convert.ToChar(iValue).ToString());
                     }
                     else
-                        RgxUpdataStart[loop_var_] = new System.Text.RegularExpressions.Regex(str_item_);
+                        RgxUpdataStart[i] = new System.Text.RegularExpressions.Regex(item);
                 }
 
                 // The new start patterns are passed on so that received data can be matched
@@ -338,19 +338,19 @@ namespace BatteryView.Utilities
 
             if (XmlUtilities.XmlUtilities.CheckAttriVal(retDict, "CancelFlag", out strVal, true))
             {
-                char[] break_flag_ = { '#' };
-                string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                int iLen_ = str_array_.Length;
+                char[] separators = { '#' };
+                string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
+                int itemCount = items.Length;
                 // Entries that are not hex are skipped and leave a zero byte in their slot.
-                CancelFlag = new byte[iLen_];
+                CancelFlag = new byte[itemCount];
 
                 System.Text.RegularExpressions.Regex RgxHexRec = new System.Text.RegularExpressions.Regex(@"0x[a-fA-F0-9]+");
-                for (int loop_var_ = 0; loop_var_ < iLen_; loop_var_++)
+                for (int i = 0; i < itemCount; i++)
                 {
-                    string str_item_ = str_array_[loop_var_];
-                    if (RgxHexRec.Match(str_item_).Success)
+                    string item = items[i];
+                    if (RgxHexRec.Match(item).Success)
                     {
-                        CancelFlag[loop_var_] =  Convert.ToByte(str_item_, 0x10);
+                        CancelFlag[i] =  Convert.ToByte(item, 0x10);
                     }
                 }
             }
@@ -362,106 +362,106 @@ namespace BatteryView.Utilities
 
             if (XmlUtilities.XmlUtilities.CheckAttriVal(retDict, "ErrorFlag", out strVal, true))
             {
-                char[] break_flag_ = { '#' };
-                string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                int iLen_ = str_array_.Length;
-                RgxUpdataLastError = new Regex[iLen_];
+                char[] separators = { '#' };
+                string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
+                int itemCount = items.Length;
+                RgxUpdataLastError = new Regex[itemCount];
 
-                for (int loop_var_ = 0; loop_var_ < iLen_; loop_var_++)
+                for (int i = 0; i < itemCount; i++)
                 {
-                    string str_item_ = str_array_[loop_var_];
+                    string item = items[i];
                     // Any entry containing "NAK" matches a single NAK character. The rest of that
                     // entry is ignored.
-                    if (str_item_.Contains("NAK"))
-                        RgxUpdataLastError[loop_var_] = new Regex(NAK.ToString());
+                    if (item.Contains("NAK"))
+                        RgxUpdataLastError[i] = new Regex(NAK);
                     else
-                        RgxUpdataLastError[loop_var_] = new Regex(str_item_);
+                        RgxUpdataLastError[i] = new Regex(item);
                 }
             }
 
             if (XmlUtilities.XmlUtilities.CheckAttriVal(retDict, "BackFlag", out strVal, true))
             {
-                char[] break_flag_ = { '#' };
-                string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                int iLen_ = str_array_.Length;
-                RgxBackSystem = new Regex[iLen_];
+                char[] separators = { '#' };
+                string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
+                int itemCount = items.Length;
+                RgxBackSystem = new Regex[itemCount];
 
-                for (int loop_var_ = 0; loop_var_ < iLen_; loop_var_++)
+                for (int i = 0; i < itemCount; i++)
                 {
-                    string str_item_ = str_array_[loop_var_];
-                    RgxBackSystem[loop_var_] = new Regex(str_item_);
+                    string item = items[i];
+                    RgxBackSystem[i] = new Regex(item);
                 }
             }
 
 
             if (XmlUtilities.XmlUtilities.CheckAttriVal(retDict, "BoardBinPair", out strVal, true))
             {
-                char[] entry_break_flag_ = { ',' };
-                char[] split_break_flag_ = { '#' };
+                char[] entrySeparators = { ',' };
+                char[] partSeparators = { '#' };
 
-                string[] str_array_ = strVal.Split(entry_break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                int iLen_ = str_array_.Length;
+                string[] items = strVal.Split(entrySeparators, System.StringSplitOptions.RemoveEmptyEntries);
+                int itemCount = items.Length;
 
                 // Entries are "board#bin", separated by commas. An entry that does not have
                 // exactly two parts is skipped. A repeated board name throws from Add.
                 BoardBinDict.Clear();
 
-                for (int loop_var_ = 0; loop_var_ < iLen_; loop_var_++)
+                for (int i = 0; i < itemCount; i++)
                 {
-                    string str_item_ = str_array_[loop_var_];
-                    string[] str_pair_array_ = str_item_.Split(split_break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (2 == str_pair_array_.Length)
-                        BoardBinDict.Add(str_pair_array_[0].Trim(), str_pair_array_[1].Trim());
+                    string item = items[i];
+                    string[] parts = item.Split(partSeparators, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (2 == parts.Length)
+                        BoardBinDict.Add(parts[0].Trim(), parts[1].Trim());
                 }
             }
 
             if (XmlUtilities.XmlUtilities.CheckAttriVal(retDict, "DevBoardBinPair", out strVal, true))
             {
-                char[] entry_break_flag_ = { ',', '，' };
-                char[] split_break_flag_ = { '#' };
+                char[] entrySeparators = { ',', '，' };
+                char[] partSeparators = { '#' };
 
-                string[] str_array_ = strVal.Split(entry_break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                int iLen_ = str_array_.Length;
+                string[] items = strVal.Split(entrySeparators, System.StringSplitOptions.RemoveEmptyEntries);
+                int itemCount = items.Length;
 
                 DevBoardBinInfoList.Clear();
 
-                for (int loop_var_ = 0; loop_var_ < iLen_; loop_var_++)
+                for (int i = 0; i < itemCount; i++)
                 {
                     // An entry is either "dev#boards#binInfo" or "dev#boards#version#binInfo",
                     // with boards separated by "|". Any other number of parts is skipped.
-                    string str_item_ = str_array_[loop_var_].Trim(); ;
-                    if (string.IsNullOrEmpty(str_item_))
+                    string item = items[i].Trim();
+                    if (string.IsNullOrEmpty(item))
                     {
                         continue;
                     }
-                    string[] str_pair_array_ = str_item_.Split(split_break_flag_);
-                    if (3 == str_pair_array_.Length)
+                    string[] parts = item.Split(partSeparators);
+                    if (3 == parts.Length)
                     {
-                        string strDevName = str_pair_array_[0].Trim();
-                        string strBoards = str_pair_array_[1].Trim();
-                        string strBinBoardInfo = str_pair_array_[2].Trim();
-                        char[] boards_split_break_flag_ = { '|' };
-                        string[] boards_array_ = strBoards.Split(boards_split_break_flag_);
+                        string strDevName = parts[0].Trim();
+                        string strBoards = parts[1].Trim();
+                        string strBinBoardInfo = parts[2].Trim();
+                        char[] boardSeparators = { '|' };
+                        string[] boards = strBoards.Split(boardSeparators);
 
-                        List<string> listBoards = boards_array_.ToList<string>();
+                        List<string> listBoards = boards.ToList<string>();
                             
                         DevBoardBinInfo info = new DevBoardBinInfo(strDevName, listBoards, strBinBoardInfo);
 
                         DevBoardBinInfoList.Add(info);
                     }
-                    else if (4 ==  str_pair_array_.Length)
+                    else if (4 ==  parts.Length)
                     {
-                        string strDevName = str_pair_array_[0].Trim();
-                        string strBoards = str_pair_array_[1].Trim();
-                        string strBinVersion = str_pair_array_[2].Trim();
-                        string strBinBoardInfo = str_pair_array_[3].Trim();
+                        string strDevName = parts[0].Trim();
+                        string strBoards = parts[1].Trim();
+                        string strBinVersion = parts[2].Trim();
+                        string strBinBoardInfo = parts[3].Trim();
 
                         int version = -1;
                         VersionCheckType checkType = VersionCheckType.NONE;
                         
-                        char[] boards_split_break_flag_ = { '|' };
-                        string[] boards_array_ = strBoards.Split(boards_split_break_flag_);
-                        List<string> listBoards = boards_array_.ToList<string>();
+                        char[] boardSeparators = { '|' };
+                        string[] boards = strBoards.Split(boardSeparators);
+                        List<string> listBoards = boards.ToList<string>();
 
                         if (!string.IsNullOrEmpty(strBinVersion))
                         {
@@ -487,18 +487,18 @@ namespace BatteryView.Utilities
                                 bVersion.SetValue((byte)0, 1);
                                 bVersion.SetValue((byte)0, 2);
                                 bVersion.SetValue((byte)0, 3);
-                                char[] versionFormatBreakFlag_ = { '.' };
-                                string[] str_version_array_ = matchVersion.Value.Split(versionFormatBreakFlag_);
-                                if (2 == str_version_array_.Length)
+                                char[] versionSeparators = { '.' };
+                                string[] versionParts = matchVersion.Value.Split(versionSeparators);
+                                if (2 == versionParts.Length)
                                 {
                                     // The version is stored little-endian, with the minor number
                                     // in byte 0 and the major number in byte 1. For example, "2.5"
                                     // becomes 0x0205, which is 517. Each part must fit in 0-255 or
                                     // Convert throws.
-                                    byte m = Convert.ToByte(str_version_array_[0], 10);
-                                    byte s = Convert.ToByte(str_version_array_[1], 10);
-                                    bVersion.SetValue(s, 0);
-                                    bVersion.SetValue(m, 1);
+                                    byte major = Convert.ToByte(versionParts[0], 10);
+                                    byte minor = Convert.ToByte(versionParts[1], 10);
+                                    bVersion.SetValue(minor, 0);
+                                    bVersion.SetValue(major, 1);
                                     version = BitConverter.ToInt32(bVersion, 0);
                                 }
                             }
@@ -546,15 +546,15 @@ namespace BatteryView.Utilities
             {
                 try
                 {
-                    char[] break_flag_ = { '#' };
-                    string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (2 == str_array_.Length)
+                    char[] separators = { '#' };
+                    string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (2 == items.Length)
                     {
                         // Both values are hex. For example, "418#B" gives offset 0x418 and length
                         // 11. A parse error is swallowed, and the values that were there stay in
                         // place.
-                        BinBoardInfoOffset = Convert.ToInt32(str_array_[0].Trim(new char[] { '\0', '\n', '\r' }), 16);
-                        BinBoardInfoLen = Convert.ToInt32(str_array_[1].Trim(new char[] { '\0', '\n', '\r' }), 16);
+                        BinBoardInfoOffset = Convert.ToInt32(items[0].Trim(new char[] { '\0', '\n', '\r' }), 16);
+                        BinBoardInfoLen = Convert.ToInt32(items[1].Trim(new char[] { '\0', '\n', '\r' }), 16);
                     }
                 }
                 catch
@@ -567,12 +567,12 @@ namespace BatteryView.Utilities
             {
                 try
                 {
-                    char[] break_flag_ = { '#' };
-                    string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (2 == str_array_.Length)
+                    char[] separators = { '#' };
+                    string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (2 == items.Length)
                     {
-                        BinVersionOffset = Convert.ToInt32(str_array_[0].Trim(new char[] { '\0', '\n', '\r' }), 16);
-                        BinVersionLen = Convert.ToInt32(str_array_[1].Trim(new char[] { '\0', '\n', '\r' }), 16);
+                        BinVersionOffset = Convert.ToInt32(items[0].Trim(new char[] { '\0', '\n', '\r' }), 16);
+                        BinVersionLen = Convert.ToInt32(items[1].Trim(new char[] { '\0', '\n', '\r' }), 16);
                     }
                 }
                 catch
@@ -585,18 +585,18 @@ namespace BatteryView.Utilities
             {
                 try
                 {
-                    char[] break_flag_ = { '#' };
-                    string[] str_array_ = strVal.Split(break_flag_, System.StringSplitOptions.RemoveEmptyEntries);
+                    char[] separators = { '#' };
+                    string[] items = strVal.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
                     // Duplicate entries are dropped, and their order is kept.
                     ListBinUpdataInfo.Clear();
-                    if (str_array_ != null)
+                    if (items != null)
                     {
-                        for (int loop_var_ = 0; loop_var_ < str_array_.Length; loop_var_++)
+                        for (int i = 0; i < items.Length; i++)
                         {
-                            string str_item_ = str_array_[loop_var_].Trim(new char[] { '\0', '\n', '\r' });
-                            if ( !ListBinUpdataInfo.Contains(str_item_))
+                            string item = items[i].Trim(new char[] { '\0', '\n', '\r' });
+                            if ( !ListBinUpdataInfo.Contains(item))
                             {
-                                ListBinUpdataInfo.Add(str_item_);
+                                ListBinUpdataInfo.Add(item);
 
                             }
                         }
