@@ -93,7 +93,7 @@ namespace BatteryView.Communication
 
         public virtual void Create(object obj)
         {}
-        public virtual void ConfigBaudrate(int obj)
+        public virtual void ConfigBaudrate(int baudrate)
         {}
         
         public virtual void Open()

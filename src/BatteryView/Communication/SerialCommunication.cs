@@ -199,20 +199,20 @@ namespace BatteryView.Communication
         /// The port has to be closed to change the rate, and it is always left open afterwards,
         /// even if it was closed before.
         /// </summary>
-        public override void ConfigBaudrate(int obj)
+        public override void ConfigBaudrate(int baudrate)
         {
             try
             {
                 if (_serialport.IsOpen)
                     _serialport.Close();
-                _serialport.BaudRate = (int)obj;
+                _serialport.BaudRate = baudrate;
                 _serialport.Open();
             }
             catch 
             {
                 throw;
             }
-            base.ConfigBaudrate(obj);
+            base.ConfigBaudrate(baudrate);
         }
 
         /// <summary>
