@@ -276,7 +276,7 @@ namespace BatteryView.Communication
             }
             else//其它终止等候非协议命令行终止提示符。************
             {
-                if (!isReceivedInvalid(_rxBuffer))//判断是否满足模式匹配
+                if (!isReceivedValid(_rxBuffer))//判断是否满足模式匹配
                     return;
             }
      
@@ -334,7 +334,7 @@ namespace BatteryView.Communication
         /// </summary>
         /// <param name="buffer"></param>
         /// <returns></returns>
-        private bool isReceivedInvalid(string buffer)
+        private bool isReceivedValid(string buffer)
         {
             if (_pattern == ResponsePattern.None)
             {

@@ -128,7 +128,7 @@ namespace Ralnovex.Battery
             set { _bkgWorkRunningFlag = value; } 
         }
 
-        public List<RalnovexMessage> MsgCount
+        public List<RalnovexMessage> MsgList
         {
             get { return _msgList; }
         }
